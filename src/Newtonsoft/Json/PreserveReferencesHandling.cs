@@ -1,0 +1,32 @@
+using System;
+using Newtonsoft.Json.Serialization;
+using Newtonsoft.Json.Linq;
+
+namespace Newtonsoft.Json
+{
+    /// <summary>
+    /// Specifies reference handling options for the <see cref="JsonSerializer"/>.
+    /// Note that references cannot be preserved when serializing types with a <see cref="JsonConverter"/>
+    /// that only supports reading or writing.
+    /// </summary>
+    [Flags]
+    public enum PreserveReferencesHandling
+    {
+        /// <summary>
+        /// Do not preserve references when serializing types.
+        /// </summary>
+        None = 0,
+        /// <summary>
+        /// Preserve references when serializing into a JSON object structure.
+        /// </summary>
+        Objects = 1,
+        /// <summary>
+        /// Preserve references when serializing into a JSON array structure.
+        /// </summary>
+        Arrays = 2,
+        /// <summary>
+        /// Preserve references when serializing.
+        /// </summary>
+        All = 3
+    }
+}

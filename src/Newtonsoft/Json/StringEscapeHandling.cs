@@ -1,0 +1,26 @@
+using Newtonsoft.Json.Serialization;
+using Newtonsoft.Json.Linq;
+
+namespace Newtonsoft.Json
+{
+    /// <summary>
+    /// Specifies how strings are escaped when writing JSON text.
+    /// </summary>
+    public enum StringEscapeHandling
+    {
+        /// <summary>
+        /// Only control characters (e.g. newline) are escaped.
+        /// </summary>
+        Default = 0,
+        /// <summary>
+        /// All non-ASCII and control characters (e.g. newline) are escaped.
+        /// </summary>
+        EscapeNonAscii = 1,
+        /// <summary>
+        /// HTML (<, >, &amp;, ', ") and control characters (e.g. newline) are escaped.
+        /// </summary>
+        EscapeHtml = 2
+    }
+
+   
+}
