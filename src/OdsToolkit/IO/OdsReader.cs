@@ -267,7 +267,7 @@ public static class OdsReader
     private static int CellParseRepeatCount(string? repeatValue)
         => int.TryParse(repeatValue, out var parsed) && parsed > 0 ? parsed : 0;
 
-    private static class OdsXml
+    internal static class OdsXml
     {
         public static readonly XNamespace Office = "urn:oasis:names:tc:opendocument:xmlns:office:1.0";
         public static readonly XNamespace Table = "urn:oasis:names:tc:opendocument:xmlns:table:1.0";
@@ -275,6 +275,9 @@ public static class OdsReader
         public static readonly XNamespace Style = "urn:oasis:names:tc:opendocument:xmlns:style:1.0";
         public static readonly XNamespace Fo = "urn:oasis:names:tc:opendocument:xmlns:xsl-fo-compatible:1.0";
         public static readonly XNamespace XLink = "http://www.w3.org/1999/xlink";
+        public static readonly XNamespace Draw = "urn:oasis:names:tc:opendocument:xmlns:drawing:1.0";
+        public static readonly XNamespace Chart = "urn:oasis:names:tc:opendocument:xmlns:chart:1.0";
+        public static readonly XNamespace Manifest = "urn:oasis:names:tc:opendocument:xmlns:manifest:1.0";
     }
 
     private sealed class AutomaticStyles
