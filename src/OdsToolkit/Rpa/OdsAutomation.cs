@@ -50,7 +50,7 @@ namespace OdsToolkit.Rpa
                 document.Sheets.Add(new OdsSheet(name));
                 return document;
             }
-            catch (Exception ex) { ErrorMessage = ex.Message; return null; }
+            catch (Exception ex) { SetError(ex.Message); return null; }
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace OdsToolkit.Rpa
             {
                 if (string.IsNullOrWhiteSpace(path))
                 {
-                    ErrorMessage = "Path must be provided.";
+                    SetError("Path must be provided.");
                     return null;
                 }
 
@@ -74,7 +74,7 @@ namespace OdsToolkit.Rpa
                 _documentState.Add(document, new DocumentState(path: path, isReadOnly: isReadOnly));
                 return document;
             }
-            catch (Exception ex) { ErrorMessage = ex.Message; return null; }
+            catch (Exception ex) { SetError(ex.Message); return null; }
         }
 
         /// <summary>
@@ -441,10 +441,9 @@ namespace OdsToolkit.Rpa
             // anything else is completed from the sheet's used area below.
             string[] str = range.Split(':');
             if (str.Length == 2 && !str[1].Contains("*")) { return range; }
-            // Start column and start row get +1 while the end column does not, so the filled-in
-            // column bound and the row bounds are converted differently; both are then used as
-            // 1-based A1 parts.
-            int beginColumn = sheet.StartColumn + 1;
+            // Columns stay zero-based for ToColumnName, while rows get +1 to become 1-based A1
+            // row numbers.
+            int beginColumn = sheet.StartColumn;
             int finishColumn = sheet.EndColumn;
             int beginRow = sheet.StartRow + 1;
             int finishRow = sheet.EndRow + 1;
@@ -916,6 +915,7 @@ namespace OdsToolkit.Rpa
         private OdsAutomationResult SetError(string message)
         {
             ErrorMessage = message;
+            Log(message, OdsMessageLevel.Error);
             return OdsAutomationResult.Fail(message);
         }
 
