@@ -118,16 +118,13 @@ public static class OdtWriter
 
     private static IEnumerable<string> GetParagraphText( OdtDocument document )
     {
-        if( document.Paragraphs.Count > 0 )
+        // Text goes first: the replacements in files and FullReplaceTextOdtDocument change Text
+        // alone, so paragraphs written in its place would undo them.
+        if( !string.IsNullOrEmpty( document.Text ) )
         {
-            return document.Paragraphs.Select( paragraph => paragraph.Text ?? string.Empty );
+            return document.Text.Split( Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries );
         }
 
-        if( string.IsNullOrEmpty( document.Text ) )
-        {
-            return Array.Empty<string>();
-        }
-
-        return document.Text.Split( Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries );
+        return document.Paragraphs.Select( paragraph => paragraph.Text ?? string.Empty );
     }
 }
