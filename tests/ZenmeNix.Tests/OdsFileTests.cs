@@ -1,0 +1,107 @@
+using System;
+using System.IO.Compression;
+using System.Linq;
+using Newtonsoft.Json;
+using OdsToolkit.IO;
+using OdsToolkit.Performance;
+using OdsToolkit.Styles;
+using Xunit;
+
+namespace ZenmeNix.Tests;
+
+public class OdsFileTests
+{
+    [Fact]
+    public void WrittenDocumentReadsBackEqual()
+    {
+        var document = new OdsDocument();
+        document.Styles.Add(new OdsStyleDefinition("Heading", "#FFFF00", "0.5pt solid #000000", "#FF0000", "14pt", "bold", "italic", "solid", "N1", "90", "center", "middle"));
+        document.Styles.Add(new OdsStyleDefinition("Plain", fontColor: "#0000FF"));
+        var sheet = new OdsSheet("Data");
+        sheet.Rows.Add(Row(OdsCell.FromString("Name", "Heading"), OdsCell.FromNumber(1.25), OdsCell.FromNumber(2.5, formula: "of:=[.B1]*2")));
+        sheet.Rows.Add(Row(
+            OdsCell.FromBoolean(true),
+            OdsCell.FromDate(new DateTime(2026, 12, 13, 8, 30, 15)),
+            new OdsCell { Type = OdsCellType.String, TextValue = "Site", Hyperlink = "https://example.org/a?b=1&c=2" },
+            OdsCell.Empty()));
+        sheet.SetColumnWidth(1, "3.5cm");
+        sheet.SetColumnHidden(2, true);
+        sheet.SetRowHeight(0, "0.8cm");
+        sheet.SetRowHidden(1, true);
+        document.Sheets.Add(sheet);
+        document.Sheets.Add(new OdsSheet("Hidden") { IsHidden = true });
+        var path = TempFiles.NewPath("all.ods");
+
+        OdsWriter.Write(path, document);
+        var read = OdsReader.Read(path);
+
+        Assert.Equal(JsonConvert.SerializeObject(document), JsonConvert.SerializeObject(read));
+        Assert.Equal("3.5cm", read.Sheets[0].GetColumnWidth(1));
+        Assert.Equal("0.8cm", read.Sheets[0].GetRowHeight(0));
+    }
+
+    [Fact]
+    public void StreamingValidatorAcceptsAWrittenLargeTable()
+    {
+        var document = new OdsDocument();
+        var sheet = new OdsSheet("Large");
+        sheet.SetSize(1001, 11, (row, column) => OdsCell.FromNumber(row * 11 + column + 0.5));
+        document.Sheets.Add(sheet);
+        var path = TempFiles.NewPath("large.ods");
+
+        OdsWriter.Write(path, document);
+        var result = OdsStreamingValidator.ValidateLargeTable(path, 1001, 11, (row, column) => row * 11 + column + 0.5);
+
+        Assert.True(result.IsValid, string.Join("; ", result.Errors));
+    }
+
+    [Fact]
+    public void ReaderUnrollsRepeatedColumnsAndEmptiesRepeatedCells()
+    {
+        var path = TempFiles.Package("repeated.ods", Content(
+            "<office:automatic-styles><style:style style:name=\"co1\" style:family=\"table-column\"><style:table-column-properties style:column-width=\"2.5cm\"/></style:style>"
+            + "<style:style style:name=\"ro1\" style:family=\"table-row\"><style:table-row-properties style:row-height=\"1cm\"/></style:style></office:automatic-styles>",
+            "<table:table table:name=\"S\" table:visibility=\"filter\"><table:table-column table:style-name=\"CO1\" table:number-columns-repeated=\"2\"/><table:table-column table:visibility=\"collapse\"/>"
+            + "<table:table-row table:style-name=\"ro1\" table:number-rows-repeated=\"3\"><table:table-cell office:value-type=\"string\" table:number-columns-repeated=\"2\"><text:p>lost</text:p></table:table-cell>"
+            + "<table:table-cell office:value-type=\"float\" office:value=\"1.5\" table:number-columns-repeated=\"0\"/></table:table-row>"
+            + "<table:table-row table:visibility=\"collapse\"><table:table-cell office:value-type=\"percentage\" table:formula=\"of:=1\"><text:p><text:a xlink:href=\"\">a</text:a><text:a xlink:href=\"https://example.org/\">b</text:a></text:p></table:table-cell></table:table-row></table:table>"));
+
+        var sheet = OdsReader.Read(path).Sheets.Single();
+
+        Assert.False(sheet.IsHidden);
+        Assert.Equal(("2.5cm", "2.5cm", null), (sheet.GetColumnWidth(0), sheet.GetColumnWidth(1), sheet.GetColumnWidth(2)));
+        Assert.Equal(new[] { 2 }, sheet.HiddenColumns);
+        Assert.Equal(new[] { 1 }, sheet.HiddenRows);
+        Assert.Equal(("1cm", 2), (sheet.GetRowHeight(0), sheet.Rows.Count));
+        Assert.Equal(new[] { OdsCellType.Empty, OdsCellType.Empty, OdsCellType.Float }, sheet.Rows[0].Cells.Select(cell => cell.Type).ToArray());
+        Assert.Null(sheet.Rows[0].Cells[0].TextValue);
+        var other = sheet.Rows[1].Cells.Single();
+        Assert.Equal((OdsCellType.Empty, "of:=1", "https://example.org/"), (other.Type, other.Formula, other.Hyperlink));
+    }
+
+    [Fact]
+    public void ReaderGivesNoSheetsForAFileWithNoSpreadsheetBody()
+    {
+        var text = TempFiles.Package("text.ods", "<office:document-content xmlns:office=\"urn:oasis:names:tc:opendocument:xmlns:office:1.0\"><office:body><office:text/></office:body></office:document-content>");
+
+        Assert.Empty(OdsReader.Read(text).Sheets);
+        var notOds = TempFiles.NewPath("empty.ods");
+        using (ZipFile.Open(notOds, ZipArchiveMode.Create))
+        {
+        }
+
+        Assert.Equal("content.xml not found", Assert.Throws<InvalidOperationException>(() => OdsReader.Read(notOds)).Message);
+    }
+
+    private static string Content(string automaticStyles, string tables)
+        => "<office:document-content xmlns:office=\"urn:oasis:names:tc:opendocument:xmlns:office:1.0\" xmlns:style=\"urn:oasis:names:tc:opendocument:xmlns:style:1.0\""
+            + " xmlns:table=\"urn:oasis:names:tc:opendocument:xmlns:table:1.0\" xmlns:text=\"urn:oasis:names:tc:opendocument:xmlns:text:1.0\" xmlns:xlink=\"http://www.w3.org/1999/xlink\">"
+            + automaticStyles + "<office:body><office:spreadsheet>" + tables + "</office:spreadsheet></office:body></office:document-content>";
+
+    private static OdsRow Row(params OdsCell[] cells)
+    {
+        var row = new OdsRow();
+        row.Cells.AddRange(cells);
+        return row;
+    }
+}
