@@ -44,7 +44,6 @@ public static class OdsWriter
     {
         var automaticStyles = new XElement(OdsXml.Office + "automatic-styles");
         var spreadsheet = new XElement(OdsXml.Office + "spreadsheet");
-        var styleNumber = 0;
 
         foreach (var sheet in document.Sheets)
         {
@@ -62,31 +61,14 @@ public static class OdsWriter
                 .Max();
             for (var columnIndex = 0; columnIndex < columnCount; columnIndex++)
             {
-                var column = new XElement(OdsXml.Table + "table-column");
-                if (sheet.ColumnWidths.TryGetValue(columnIndex, out var width))
-                {
-                    var styleName = $"co{++styleNumber}";
-                    automaticStyles.Add(SizeStyle(styleName, "table-column", "column-width", width));
-                    column.Add(new XAttribute(OdsXml.Table + "style-name", styleName));
-                }
-
-                AddCollapse(column, sheet.HiddenColumns.Contains(columnIndex));
-                table.Add(column);
+                table.Add(SizedElement(automaticStyles, "table-column", "column-width", sheet.ColumnWidths, sheet.HiddenColumns, columnIndex));
             }
 
             // One element a row and a cell, never a repeated one: the reader empties repeated
             // cells, and row counts are taken from the elements.
             for (var rowIndex = 0; rowIndex < sheet.Rows.Count; rowIndex++)
             {
-                var row = new XElement(OdsXml.Table + "table-row");
-                if (sheet.RowHeights.TryGetValue(rowIndex, out var height))
-                {
-                    var styleName = $"ro{++styleNumber}";
-                    automaticStyles.Add(SizeStyle(styleName, "table-row", "row-height", height));
-                    row.Add(new XAttribute(OdsXml.Table + "style-name", styleName));
-                }
-
-                AddCollapse(row, sheet.HiddenRows.Contains(rowIndex));
+                var row = SizedElement(automaticStyles, "table-row", "row-height", sheet.RowHeights, sheet.HiddenRows, rowIndex);
                 foreach (var cell in sheet.Rows[rowIndex].Cells)
                 {
                     row.Add(BuildCell(cell, archive, manifest));
@@ -237,18 +219,29 @@ public static class OdsWriter
         return set.Count == 0 ? null : new XElement(name, set);
     }
 
-    private static XElement SizeStyle(string name, string family, string property, string value)
-        => new(OdsXml.Style + "style",
-            new XAttribute(OdsXml.Style + "name", name),
-            new XAttribute(OdsXml.Style + "family", family),
-            new XElement(OdsXml.Style + family + "-properties", new XAttribute(OdsXml.Style + property, value)));
-
-    private static void AddCollapse(XElement element, bool isHidden)
+    /// <summary>
+    /// A table-column or table-row element: its size goes through an automatic style of the same
+    /// family, and a hidden one is collapsed.
+    /// </summary>
+    private static XElement SizedElement(XElement automaticStyles, string family, string property, IReadOnlyDictionary<int, string> sizes, ISet<int> hidden, int index)
     {
-        if (isHidden)
+        var element = new XElement(OdsXml.Table + family);
+        if (sizes.TryGetValue(index, out var size))
+        {
+            var styleName = $"{family}{automaticStyles.Elements().Count() + 1}";
+            automaticStyles.Add(new XElement(OdsXml.Style + "style",
+                new XAttribute(OdsXml.Style + "name", styleName),
+                new XAttribute(OdsXml.Style + "family", family),
+                new XElement(OdsXml.Style + family + "-properties", new XAttribute(OdsXml.Style + property, size))));
+            element.Add(new XAttribute(OdsXml.Table + "style-name", styleName));
+        }
+
+        if (hidden.Contains(index))
         {
             element.Add(new XAttribute(OdsXml.Table + "visibility", "collapse"));
         }
+
+        return element;
     }
 
     private static IEnumerable<XAttribute> Link(string href) => new[]
