@@ -23,7 +23,7 @@ namespace NamedPipeWrapper
         private readonly PipeStream _stream;
         private readonly object _writeLock = new object();
         private Thread _reader;
-        private volatile bool _closing;
+        private volatile bool _closed;
 
         internal NamedPipeConnection(PipeStream stream)
         {
@@ -34,7 +34,7 @@ namespace NamedPipeWrapper
         public event ConnectionEventHandler<TRead, TWrite> Disconnected;
         public event ConnectionExceptionEventHandler<TRead, TWrite> Error;
 
-        public bool IsConnected => !_closing && _stream.IsConnected;
+        public bool IsConnected => !_closed && _stream.IsConnected;
 
         internal void Open()
         {
@@ -62,7 +62,7 @@ namespace NamedPipeWrapper
         /// </summary>
         internal void Close()
         {
-            _closing = true;
+            _closed = true;
             _stream.Dispose();
             if (_reader != null && _reader != Thread.CurrentThread)
             {
@@ -91,12 +91,13 @@ namespace NamedPipeWrapper
             }
             catch (Exception exception)
             {
-                if (!_closing)
+                if (!_closed)
                 {
                     Error?.Invoke(this, exception);
                 }
             }
 
+            _closed = true;
             Disconnected?.Invoke(this);
         }
 

@@ -17,7 +17,7 @@ public class PipeClientTests
         var client = new ClassPipeClient { UniqueSID = Process.GetCurrentProcess().GetProcSID() };
         var changes = 0;
         client.OnConnectChanged += (sender, args) => Interlocked.Increment(ref changes);
-        using var host = new OfficeHostStandIn(client.UniqueSID);
+        var host = new OfficeHostStandIn(client.UniqueSID);
 
         Assert.True(client.Connect());
         Assert.True(client.IsConnected);
@@ -29,10 +29,11 @@ public class PipeClientTests
         Assert.True(host.Received.TryTake(out var answer, 5000));
         Assert.Equal("Ping\u001BError", answer);
 
+        host.Dispose();
+        Assert.True(SpinWait.SpinUntil(() => !client.IsConnected && changes >= 2, 5000));
         client.Disconnect();
         Assert.False(client.IsConnected);
         Assert.Null(client.SendBackCommand("OpenFile", "/tmp/report.ods", 100));
-        Assert.True(changes >= 2);
     }
 
     [Fact]
