@@ -90,15 +90,15 @@ public class OdsAutomationTests
 
         var reopened = SaveAndReopen(document);
 
-        CellValueResult(reopened, "A1", "12");
-        CellValueResult(reopened, "B1", 12.5);
-        CellValueResult(reopened, "C1", 3.46);
-        CellValueResult(reopened, "D1", true);
-        CellValueResult(reopened, "E1", new DateTime(2026, 1, 2));
-        CellValueResult(reopened, "F1", "Example");
+        AssertCellValue(reopened, "A1", "12");
+        AssertCellValue(reopened, "B1", 12.5);
+        AssertCellValue(reopened, "C1", 3.46);
+        AssertCellValue(reopened, "D1", true);
+        AssertCellValue(reopened, "E1", new DateTime(2026, 1, 2));
+        AssertCellValue(reopened, "F1", "Example");
         Assert.Equal("https://example.org/", _ods.GetOdsCellValue(reopened, cellName: "F1").Hyperlink);
         Assert.Equal("https://example.org/x", _ods.GetOdsCellValue(reopened, cellName: "G1").Hyperlink);
-        CellValueResult(reopened, "H1", "n/a");
+        AssertCellValue(reopened, "H1", "n/a");
     }
 
     [Fact]
@@ -109,7 +109,8 @@ public class OdsAutomationTests
         Assert.Equal("Unknown value type: Date", _ods.SetOdsCellValue(document, cellName: "A1", value: 1, valueType: "Date").ErrorText);
         Assert.Equal("Invalid cell coordinates.", _ods.GetOdsCellValue(document, row: 0, column: 1).Result.ErrorText);
         Assert.Equal("Row and column must be provided.", _ods.GetOdsCellValue(document, row: 1).Result.ErrorText);
-        Assert.Equal("B7 wins", SetThenGet(document, row: 1, column: 1, cellName: "B7"));
+        _ods.SetOdsCellValue(document, row: 1, column: 1, cellName: "B7", value: "B7 wins");
+        Assert.Equal("B7 wins", _ods.GetOdsCellValue(document, cellName: "B7").TextValue);
         Assert.Equal(new[] { "Error: Unknown value type: Date", "Error: Invalid cell coordinates.", "Error: Row and column must be provided." }, _logged);
     }
 
@@ -372,17 +373,11 @@ public class OdsAutomationTests
         return _ods.OpenOdsDocument(path);
     }
 
-    private void CellValueResult(OdsDocument document, string cellName, object expected)
+    private void AssertCellValue(OdsDocument document, string cellName, object expected)
     {
         var result = _ods.GetOdsCellValue(document, cellName: cellName);
         Assert.True(result.Result.Success);
         Assert.Equal(expected, result.GetValue());
-    }
-
-    private string SetThenGet(OdsDocument document, int row, int column, string cellName)
-    {
-        _ods.SetOdsCellValue(document, row: row, column: column, cellName: cellName, value: "B7 wins");
-        return _ods.GetOdsCellValue(document, cellName: "B7").TextValue;
     }
 
     internal static DataTable Table(string[] columns, params object[][] rows)
