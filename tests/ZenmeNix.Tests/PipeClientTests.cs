@@ -12,11 +12,9 @@ namespace ZenmeNix.Tests;
 public class PipeClientTests
 {
     [Fact]
-    public void ClientTalksToTheHostUntilDisconnected()
+    public void ClientTalksToTheHostAgainAfterReconnectUntilDisconnected()
     {
         var client = new ClassPipeClient { UniqueSID = Process.GetCurrentProcess().GetProcSID() };
-        var changes = 0;
-        client.OnConnectChanged += (sender, args) => Interlocked.Increment(ref changes);
         var host = new OfficeHostStandIn(client.UniqueSID);
 
         Assert.True(client.Connect());
@@ -29,11 +27,17 @@ public class PipeClientTests
         Assert.True(host.Received.TryTake(out var answer, 5000));
         Assert.Equal("Ping\u001BError", answer);
 
+        var again = new ClassPipeClient { UniqueSID = client.UniqueSID };
+        var changes = 0;
+        again.OnConnectChanged += (sender, args) => Interlocked.Increment(ref changes);
+        Assert.True(again.Connect());
+        Assert.Equal(new[] { "Save", "now" }, again.SendBackCommand("Save", "now", 3000));
+
         host.Dispose();
-        Assert.True(SpinWait.SpinUntil(() => !client.IsConnected && changes >= 2, 5000));
-        client.Disconnect();
-        Assert.False(client.IsConnected);
-        Assert.Null(client.SendBackCommand("OpenFile", "/tmp/report.ods", 100));
+        Assert.True(SpinWait.SpinUntil(() => !again.IsConnected && changes >= 2, 5000));
+        again.Disconnect();
+        Assert.False(again.IsConnected);
+        Assert.Null(again.SendBackCommand("Save", "now", 100));
     }
 
     [Fact]
