@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using OdsToolkit.IO;
 using OdsToolkit.Rpa;
@@ -324,7 +325,16 @@ public class OdsAutomationTests
         _ods.SetRangeFontStyle(document, "A1:B1", fontColor: "#FF0000", backgroundColor: "#FFFF00", bold: true, italic: true, underline: true, fontSize: "14pt");
         _ods.SetRangeBorders(document, "A2", color: "#00FF00");
         _ods.SetRangeSize(document, "A1:B2", columnWidth: "3cm", rowHeight: "1cm");
-        _ods.SetRangeSize(document, "C3:C3", autoColumnWidth: true, autoRowHeight: true);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+        try
+        {
+            _ods.SetRangeSize(document, "C3:C3", autoColumnWidth: true, autoRowHeight: true);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
 
         var reopened = SaveAndReopen(document);
 

@@ -56,13 +56,13 @@ public class OdsFileTests
     }
 
     [Fact]
-    public void ReaderUnrollsRepeatedColumnsAndEmptiesRepeatedCells()
+    public void ReaderUnrollsRepeatedColumnsAndCopiesRepeatedCells()
     {
         var path = TempFiles.Package("repeated.ods", Content(
             "<office:automatic-styles><style:style style:name=\"co1\" style:family=\"table-column\"><style:table-column-properties style:column-width=\"2.5cm\"/></style:style>"
             + "<style:style style:name=\"ro1\" style:family=\"table-row\"><style:table-row-properties style:row-height=\"1cm\"/></style:style></office:automatic-styles>",
             "<table:table table:name=\"S\" table:visibility=\"filter\"><table:table-column table:style-name=\"CO1\" table:number-columns-repeated=\"2\"/><table:table-column table:visibility=\"collapse\"/>"
-            + "<table:table-row table:style-name=\"ro1\" table:number-rows-repeated=\"3\"><table:table-cell office:value-type=\"string\" table:number-columns-repeated=\"2\"><text:p>lost</text:p></table:table-cell>"
+            + "<table:table-row table:style-name=\"ro1\" table:number-rows-repeated=\"3\"><table:table-cell office:value-type=\"string\" table:style-name=\"ce1\" table:number-columns-repeated=\"2\"><text:p>kept</text:p></table:table-cell>"
             + "<table:table-cell office:value-type=\"float\" office:value=\"1.5\" table:number-columns-repeated=\"0\"/></table:table-row>"
             + "<table:table-row table:visibility=\"collapse\"><table:table-cell office:value-type=\"percentage\" table:formula=\"of:=1\"><text:p><text:a xlink:href=\"\">a</text:a><text:a xlink:href=\"https://example.org/\">b</text:a></text:p></table:table-cell></table:table-row></table:table>"));
 
@@ -73,8 +73,9 @@ public class OdsFileTests
         Assert.Equal(new[] { 2 }, sheet.HiddenColumns);
         Assert.Equal(new[] { 1 }, sheet.HiddenRows);
         Assert.Equal(("1cm", 2), (sheet.GetRowHeight(0), sheet.Rows.Count));
-        Assert.Equal(new[] { OdsCellType.Empty, OdsCellType.Empty, OdsCellType.Float }, sheet.Rows[0].Cells.Select(cell => cell.Type).ToArray());
-        Assert.Null(sheet.Rows[0].Cells[0].TextValue);
+        Assert.Equal(new[] { "kept ce1", "kept ce1" }, sheet.Rows[0].Cells.Take(2).Select(cell => cell.TextValue + " " + cell.StyleName));
+        Assert.Equal((3, 1.5), (sheet.Rows[0].Cells.Count, sheet.Rows[0].Cells[2].NumberValue));
+        Assert.NotSame(sheet.Rows[0].Cells[0], sheet.Rows[0].Cells[1]);
         var other = sheet.Rows[1].Cells.Single();
         Assert.Equal((OdsCellType.Empty, "of:=1", "https://example.org/"), (other.Type, other.Formula, other.Hyperlink));
     }

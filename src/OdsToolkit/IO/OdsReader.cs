@@ -91,16 +91,15 @@ public static class OdsReader
 
                     foreach (var cellElement in rowElement.Elements(OdsXml.Table + "table-cell"))
                     {
-                        // A repeated cell is expanded into that many empty placeholder cells, so
-                        // its value, style, formula and link are dropped; only a single cell is
-                        // parsed. Expansion stops at MaxColumnCount so a huge repeat count cannot
-                        // grow the row without bound.
+                        // A repeated cell is expanded into that many copies of the parsed cell,
+                        // each with its value, style, formula and link. Expansion stops at
+                        // MaxColumnCount so a huge repeat count cannot grow the row without bound.
                         var cellRepeatCount = CellParseRepeatCount(cellElement.Attribute(OdsXml.Table + "number-columns-repeated")?.Value);
                         if (cellRepeatCount > 0)
                         {
                             for (int i = 0; i < cellRepeatCount && row.Cells.Count < MaxColumnCount; i++)
                             {
-                                row.Cells.Add(new OdsCell());
+                                row.Cells.Add(ParseCell(cellElement));
                             }
                         }
                         else

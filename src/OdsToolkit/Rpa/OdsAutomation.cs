@@ -1026,10 +1026,10 @@ namespace OdsToolkit.Rpa
                     maxLength = Math.Max(maxLength, text?.Length ?? 0);
                 }
 
-                // 0.2 cm per character with at least one character, e.g. 12 characters give
-                // "2.40cm"; an empty column still gets 0.20cm.
+                // 0.2 cm per character with at least one character, in the invariant culture, e.g.
+                // 12 characters give "2.40cm"; an empty column still gets 0.20cm.
                 var width = Math.Max(1, maxLength) * 0.2;
-                var widthText = $"{width:F2}cm";
+                var widthText = width.ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "cm";
                 sheet.SetColumnWidth(column, widthText);
             }
         }
@@ -1046,10 +1046,10 @@ namespace OdsToolkit.Rpa
                     .DefaultIfEmpty(0)
                     .Max();
 
-                // 0.1 cm per character of the longest value in the row, e.g. 30 characters give
-                // "3.00cm".
+                // 0.1 cm per character of the longest value in the row, in the invariant culture,
+                // e.g. 30 characters give "3.00cm".
                 var height = Math.Max(1, maxLength) * 0.1;
-                var heightText = $"{height:F2}cm";
+                var heightText = height.ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "cm";
                 sheet.SetRowHeight(row, heightText);
             }
         }
