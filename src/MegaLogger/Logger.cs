@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 
 namespace MegaLogger
@@ -326,8 +327,9 @@ namespace MegaLogger
         }
         /// <summary>
         /// Age is taken from each subfolder's creation day, not from its name; with 7 days, a
-        /// folder created 7 or more calendar days ago is deleted with its contents. Every subfolder
-        /// of MainPath is considered.
+        /// folder created 7 or more calendar days ago is deleted with its contents. Only the
+        /// subfolders of MainPath named as day folders ("yyyy_MM_dd") are considered, so other
+        /// folders beside the logs, such as a program's own data, are kept.
         /// </summary>
         private void AutoDeleteLogs_Dates(string pathLog)
         {
@@ -343,7 +345,8 @@ namespace MegaLogger
                     var info = new DirectoryInfo(folder);
                     var folderDate = new DateTime(info.CreationTime.Year, info.CreationTime.Month, info.CreationTime.Day);
 
-                    if ((currentDate - folderDate).TotalDays >= AutoDeleteLogsDays)
+                    if ((currentDate - folderDate).TotalDays >= AutoDeleteLogsDays
+                        && DateTime.TryParseExact(info.Name, "yyyy_MM_dd", CultureInfo.CurrentCulture, DateTimeStyles.None, out _))
                     {
                         info.Delete(true);
                     }

@@ -63,8 +63,9 @@ public class LoggerTests
     [Fact]
     public void AutoDeleteLogsRemovesDayFoldersOlderThanTheDays()
     {
-        var old = DayFolder("old", 7);
-        var recent = DayFolder("recent", 6);
+        var old = DayFolder(DateTime.Now.AddDays(-7).ToString("yyyy_MM_dd"), 7);
+        var recent = DayFolder(DateTime.Now.AddDays(-6).ToString("yyyy_MM_dd"), 6);
+        var programData = DayFolder("data", 30);
 
         Logger.InitializeFiles(_folder, "app").AutoDeleteLogs();
         Logger.InitializeDates(_folder, AutoDeleteLogsDays: 0).AutoDeleteLogs();
@@ -73,6 +74,7 @@ public class LoggerTests
         Logger.InitializeDates(_folder, AutoDeleteLogsDays: 7).AutoDeleteLogs();
         Assert.False(Directory.Exists(old));
         Assert.True(Directory.Exists(recent));
+        Assert.True(Directory.Exists(programData));
     }
 
     [Fact]
