@@ -43,9 +43,9 @@ else
 {
     let UsedRange = sheet.GetUsedRange();
     let StartColumn = UsedRange.Col;
-    let EndColumn = StartColumn + UsedRange.Cols.Count;
+    let EndColumn = StartColumn + UsedRange.Cols.Count - 1;
     let StartRow = UsedRange.Row;
-    let EndRow = StartRow + UsedRange.Rows.Count;
+    let EndRow = StartRow + UsedRange.Rows.Count - 1;
         
     if(range.length === 0)
     {
@@ -68,14 +68,14 @@ else
         }
         else if (rangeArr[1].startsWith(""*""))
         {
-            rangeArr[1] = rangeArr[1][1];
+            rangeArr[1] = rangeArr[1].substring(1);
             range = rangeArr[0];
             range += "":"";
             range += intToColumnName(EndColumn) + rangeArr[1];   
         }
         else if (rangeArr[1].endsWith(""*""))
         {
-            rangeArr[1] = rangeArr[1][0];
+            rangeArr[1] = rangeArr[1].substring(0, rangeArr[1].length - 1);
             range = rangeArr[0];
             range += "":"";
             range += rangeArr[1] + EndRow.toString();
