@@ -56,28 +56,32 @@ public class OdsFileTests
     }
 
     [Fact]
-    public void ReaderUnrollsRepeatedColumnsAndCopiesRepeatedCells()
+    public void ReaderUnrollsRepeatedColumnsRowsAndCells()
     {
         var path = TempFiles.Package("repeated.ods", Content(
             "<office:automatic-styles><style:style style:name=\"co1\" style:family=\"table-column\"><style:table-column-properties style:column-width=\"2.5cm\"/></style:style>"
             + "<style:style style:name=\"ro1\" style:family=\"table-row\"><style:table-row-properties style:row-height=\"1cm\"/></style:style></office:automatic-styles>",
-            "<table:table table:name=\"S\" table:visibility=\"filter\"><table:table-column table:style-name=\"CO1\" table:number-columns-repeated=\"2\"/><table:table-column table:visibility=\"collapse\"/>"
-            + "<table:table-row table:style-name=\"ro1\" table:number-rows-repeated=\"3\"><table:table-cell office:value-type=\"string\" table:style-name=\"ce1\" table:number-columns-repeated=\"2\"><text:p>kept</text:p></table:table-cell>"
-            + "<table:table-cell office:value-type=\"float\" office:value=\"1.5\" table:number-columns-repeated=\"0\"/></table:table-row>"
-            + "<table:table-row table:visibility=\"collapse\"><table:table-cell office:value-type=\"percentage\" table:formula=\"of:=1\"><text:p><text:a xlink:href=\"\">a</text:a><text:a xlink:href=\"https://example.org/\">b</text:a></text:p></table:table-cell></table:table-row></table:table>"));
+            "<table:table table:name=\"S\" table:visibility=\"filter\"><table:table-column table:style-name=\"CO1\" table:number-columns-repeated=\"2\"/><table:table-column-group><table:table-column table:visibility=\"collapse\"/></table:table-column-group>"
+            + "<table:table-header-rows><table:table-row table:style-name=\"ro1\" table:number-rows-repeated=\"3\"><table:table-cell office:value-type=\"string\" table:style-name=\"ce1\" table:number-columns-repeated=\"2\"><text:p>kept</text:p></table:table-cell>"
+            + "<table:table-cell office:value-type=\"currency\" office:value=\"1.5\" table:number-columns-repeated=\"0\"/></table:table-row></table:table-header-rows>"
+            + "<table:table-row-group><table:table-row table:visibility=\"collapse\"><table:table-cell office:value-type=\"percentage\" office:value=\"0.25\" table:formula=\"of:=1\" table:number-columns-spanned=\"2\"><text:p><text:a xlink:href=\"\">a</text:a><text:a xlink:href=\"https://example.org/\">b</text:a></text:p></table:table-cell>"
+            + "<table:covered-table-cell/><table:table-cell office:value-type=\"time\" office:time-value=\"PT12H00M00S\"/></table:table-row></table:table-row-group>"
+            + "<table:table-row table:style-name=\"ro1\" table:number-rows-repeated=\"1048572\"><table:table-cell table:number-columns-repeated=\"3\"/></table:table-row></table:table>"));
 
         var sheet = OdsReader.Read(path).Sheets.Single();
 
         Assert.False(sheet.IsHidden);
         Assert.Equal(("2.5cm", "2.5cm", null), (sheet.GetColumnWidth(0), sheet.GetColumnWidth(1), sheet.GetColumnWidth(2)));
         Assert.Equal(new[] { 2 }, sheet.HiddenColumns);
-        Assert.Equal(new[] { 1 }, sheet.HiddenRows);
-        Assert.Equal(("1cm", 2), (sheet.GetRowHeight(0), sheet.Rows.Count));
-        Assert.Equal(new[] { "kept ce1", "kept ce1" }, sheet.Rows[0].Cells.Take(2).Select(cell => cell.TextValue + " " + cell.StyleName));
+        Assert.Equal(new[] { 3 }, sheet.HiddenRows);
+        Assert.Equal(("1cm", "1cm", null, 5), (sheet.GetRowHeight(0), sheet.GetRowHeight(2), sheet.GetRowHeight(3), sheet.Rows.Count));
+        Assert.Equal(new[] { "kept ce1", "kept ce1" }, sheet.Rows[2].Cells.Take(2).Select(cell => cell.TextValue + " " + cell.StyleName));
         Assert.Equal((3, 1.5), (sheet.Rows[0].Cells.Count, sheet.Rows[0].Cells[2].NumberValue));
         Assert.NotSame(sheet.Rows[0].Cells[0], sheet.Rows[0].Cells[1]);
-        var other = sheet.Rows[1].Cells.Single();
-        Assert.Equal((OdsCellType.Empty, "of:=1", "https://example.org/"), (other.Type, other.Formula, other.Hyperlink));
+        Assert.NotSame(sheet.Rows[0].Cells[0], sheet.Rows[1].Cells[0]);
+        var other = sheet.Rows[3].Cells;
+        Assert.Equal((0.25, "of:=1", "https://example.org/"), (other[0].NumberValue, other[0].Formula, other[0].Hyperlink));
+        Assert.Equal((OdsCellType.Empty, 0.5), (other[1].Type, other[2].NumberValue));
     }
 
     [Fact]

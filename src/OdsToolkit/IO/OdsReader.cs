@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO.Compression;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 
 /// <summary>
@@ -45,7 +46,9 @@ public static class OdsReader
                 sheet.IsHidden = string.Equals(sheetVisibility, "collapse", StringComparison.OrdinalIgnoreCase);
 
                 var columnIndex = 0;
-                foreach (var columnElement in sheetElement.Elements(OdsXml.Table + "table-column"))
+                // Columns and rows inside header and group elements are read in document order
+                // with the rest.
+                foreach (var columnElement in sheetElement.Descendants(OdsXml.Table + "table-column"))
                 {
                     var repeatValue = ParseRepeatCount(columnElement.Attribute(OdsXml.Table + "number-columns-repeated")?.Value);
                     var columnStyleName = columnElement.Attribute(OdsXml.Table + "style-name")?.Value;
@@ -70,10 +73,13 @@ public static class OdsReader
                     }
                 }
 
+                var rowElements = sheetElement.Descendants(OdsXml.Table + "table-row").ToList();
+                var lastValueRow = rowElements.FindLastIndex(element => element.Elements(OdsXml.Table + "table-cell").Any(cell => cell.Attribute(OdsXml.Office + "value-type") != null));
                 var rowIndex = 0;
-                // Row repeat counts are not read, so each table-row element becomes exactly one
-                // row and rowIndex advances by one.
-                foreach (var rowElement in sheetElement.Elements(OdsXml.Table + "table-row"))
+                // A repeated row is read as that many rows, each with the element's cells, height
+                // and visibility. Files pad a sheet with empty rows repeated up to its last row,
+                // so a row element after the last one that holds a value stays one row.
+                foreach (var rowElement in rowElements.SelectMany((element, index) => Enumerable.Repeat(element, index <= lastValueRow ? ParseRepeatCount(element.Attribute(OdsXml.Table + "number-rows-repeated")?.Value) : 1)))
                 {
                     var row = new OdsRow();
 
@@ -89,7 +95,8 @@ public static class OdsReader
                         sheet.SetRowHidden(rowIndex, true);
                     }
 
-                    foreach (var cellElement in rowElement.Elements(OdsXml.Table + "table-cell"))
+                    // A covered cell, hidden under a merged one, holds its column as an empty cell.
+                    foreach (var cellElement in rowElement.Elements().Where(element => element.Name == OdsXml.Table + "table-cell" || element.Name == OdsXml.Table + "covered-table-cell"))
                     {
                         // A repeated cell is expanded into that many copies of the parsed cell,
                         // each with its value, style, formula and link. Expansion stops at
@@ -120,9 +127,10 @@ public static class OdsReader
     }
 
     /// <summary>
-    /// Numbers and dates are parsed with the invariant culture; a value that fails to parse throws
-    /// rather than yielding an empty cell. Unknown or missing value types become empty cells that
-    /// still keep formula, style and link.
+    /// Numbers (float, currency and percentage) and dates are parsed with the invariant culture,
+    /// and a time becomes its number of days, as spreadsheets count it; a value that fails to
+    /// parse throws rather than yielding an empty cell. Unknown or missing value types become
+    /// empty cells that still keep formula, style and link.
     /// </summary>
     private static OdsCell ParseCell(XElement cellElement)
     {
@@ -137,9 +145,10 @@ public static class OdsReader
         var cell = valueType switch
         {
             "string" => OdsCell.FromString(cellElement.Element(OdsXml.Text + "p")?.Value ?? string.Empty, styleName),
-            "float" => OdsCell.FromNumber(double.Parse(cellElement.Attribute(OdsXml.Office + "value")?.Value ?? "0", CultureInfo.InvariantCulture), styleName, formula),
+            "float" or "currency" or "percentage" => OdsCell.FromNumber(double.Parse(cellElement.Attribute(OdsXml.Office + "value")?.Value ?? "0", CultureInfo.InvariantCulture), styleName, formula),
             "boolean" => OdsCell.FromBoolean(bool.Parse(cellElement.Attribute(OdsXml.Office + "boolean-value")?.Value ?? "false"), styleName),
             "date" => OdsCell.FromDate(DateTime.Parse(cellElement.Attribute(OdsXml.Office + "date-value")?.Value ?? DateTime.MinValue.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), CultureInfo.InvariantCulture), styleName),
+            "time" => OdsCell.FromNumber(XmlConvert.ToTimeSpan(cellElement.Attribute(OdsXml.Office + "time-value")?.Value ?? "PT0S").TotalDays, styleName, formula),
             _ => OdsCell.Empty()
         };
         // Formula is assigned after construction for every type, so it overrides whatever the
@@ -254,7 +263,7 @@ public static class OdsReader
     }
 
     /// <summary>
-    /// Missing, non-numeric, zero or negative repeat values count as a single column.
+    /// Missing, non-numeric, zero or negative repeat values count as a single column or row.
     /// </summary>
     private static int ParseRepeatCount(string? repeatValue)
         => int.TryParse(repeatValue, out var parsed) && parsed > 0 ? parsed : 1;

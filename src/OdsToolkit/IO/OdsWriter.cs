@@ -64,8 +64,7 @@ public static class OdsWriter
                 table.Add(SizedElement(automaticStyles, "table-column", "column-width", sheet.ColumnWidths, sheet.HiddenColumns, columnIndex));
             }
 
-            // One element a row and a cell, never a repeated one, as the reader takes row counts
-            // from the elements.
+            // One element a row and a cell, never a repeated one.
             for (var rowIndex = 0; rowIndex < sheet.Rows.Count; rowIndex++)
             {
                 var row = SizedElement(automaticStyles, "table-row", "row-height", sheet.RowHeights, sheet.HiddenRows, rowIndex);
