@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using OdsToolkit.Odt.Core;
 using OdsToolkit.Odt.Rpa;
 using Xunit;
@@ -53,15 +54,15 @@ public class OdtAutomationTests
     {
         var path = TempFiles.Package("cells.odt",
             "<office:document-content xmlns:office=\"urn:oasis:names:tc:opendocument:xmlns:office:1.0\" xmlns:text=\"urn:oasis:names:tc:opendocument:xmlns:text:1.0\" xmlns:table=\"urn:oasis:names:tc:opendocument:xmlns:table:1.0\">"
-            + "<office:body><office:text><text:p>One</text:p><text:h>heading</text:h><text:p>Two</text:p><table:table>"
-            + "<table:table-row><table:table-cell table:number-columns-spanned=\"2\"><text:p>span</text:p></table:table-cell><table:covered-table-cell/><table:table-cell><text:p>c</text:p><text:p>d</text:p></table:table-cell></table:table-row>"
+            + "<office:body><office:text><text:p>One</text:p><text:h>heading</text:h><text:list><text:list-item><text:p>item</text:p></text:list-item></text:list><text:p>Two</text:p><table:table>"
+            + "<table:table-header-rows><table:table-row><table:table-cell table:number-columns-spanned=\"2\"><text:p>span</text:p></table:table-cell><table:covered-table-cell/><table:table-cell><text:p>c</text:p><text:p>d</text:p></table:table-cell></table:table-row></table:table-header-rows>"
             + "<table:table-row><table:table-cell table:number-columns-repeated=\"2\"><text:p>r</text:p></table:table-cell><table:table-cell table:number-columns-spanned=\"2\"><text:p>s</text:p></table:table-cell></table:table-row>"
             + "</table:table></office:text></office:body></office:document-content>");
 
         var document = _odt.OpenOdtDocument(path);
 
-        Assert.Equal("One" + NL + "Two", document.Text);
-        Assert.Equal("span,,cd,;r,r,s,", Text(_odt.GetTablesOdtDocument(document).Tables.Single()));
+        Assert.Equal("One" + NL + "heading" + NL + "item" + NL + "Two", document.Text);
+        Assert.Equal("span,,c" + NL + "d,;r,r,s,", Text(_odt.GetTablesOdtDocument(document).Tables.Single()));
     }
 
     [Fact]
@@ -179,10 +180,10 @@ public class OdtAutomationTests
         Assert.Equal("t1r1,t1r1,;,,;t1r2,t1r2,", Cells(document));
         _odt.DeleteOdtTableRange(document, 1, "Row", 2);
         Assert.Equal("t1r1,t1r1,;t1r2,t1r2,", Cells(document));
-        _odt.DeleteOdtTableRange(document, 1, "Row", 3);
-        Assert.Equal("t1r1,t1r1;t1r2,t1r2", Cells(document));
+        Assert.True(_odt.DeleteOdtTableRange(document, 1, "Row", 3).Success);
+        Assert.Equal("t1r1,t1r1,;t1r2,t1r2,", Cells(document));
         _odt.DeleteOdtTableRange(document, 1, "Row", 1, "Column");
-        Assert.Equal("t1r1;t1r2", Cells(document));
+        Assert.Equal("t1r1,;t1r2,", Cells(document));
         Assert.Equal("Table index 2 is out of range.", _odt.DeleteOdtTableRange(document, 2, "Row", 1).ErrorText);
     }
 
@@ -216,6 +217,9 @@ public class OdtAutomationTests
         Assert.Equal(new[] { 1806 }, _odt.SearchRangesOdtDocument(document, "aa", startPageIndex: 2).Ranges.Select(range => range.StartCharIndex));
         Assert.Equal(new[] { 2 }, _odt.SearchRangesOdtDocument(document, "aa", endPageIndex: 1, startCharIndex: 1, endCharIndex: 3).Ranges.Select(range => range.StartCharIndex));
         Assert.False(_odt.SearchRangesOdtDocument(document, "aa", startCharIndex: 5000).Result.Success);
+        var emptySearch = Task.Run(() => _odt.SearchRangesOdtDocument(document, ""));
+        Assert.True(emptySearch.Wait(5000));
+        Assert.Equal((true, 0), (emptySearch.Result.Result.Success, emptySearch.Result.Ranges.Count));
 
         var selected = _odt.SelectRangeOdtDocument(document, 0, 0, 1805, 1807);
         Assert.Equal(("xaa", 2), (selected.Fragment, selected.PageNumber));

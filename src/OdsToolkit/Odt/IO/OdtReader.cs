@@ -65,7 +65,10 @@ public static class OdtReader
             return document;
         }
 
-        foreach( var paragraph in body.Elements( textNs + "p" ) )
+        // Headings and the paragraphs of lists and sections count as paragraphs too; those in
+        // tables and those nested in another paragraph, such as a note's, do not.
+        foreach( var paragraph in body.Descendants().Where( element => ( element.Name == textNs + "p" || element.Name == textNs + "h" )
+                     && !element.Ancestors().Any( ancestor => ancestor.Name == textNs + "p" || ancestor.Name == textNs + "h" || ancestor.Name == tableNs + "table" ) ) )
         {
             var value = paragraph.Value;
             document.Paragraphs.Add( new OdtParagraph
@@ -77,7 +80,9 @@ public static class OdtReader
         foreach( var table in body.Elements( tableNs + "table" ) )
         {
             var parsedTable = new OdtTable();
-            foreach( var row in table.Elements( tableNs + "table-row" ) )
+            // Rows in header-rows and other row groups are read in document order with the rest;
+            // the rows of a table nested in a cell are not.
+            foreach( var row in table.Descendants( tableNs + "table-row" ).Where( row => row.Ancestors( tableNs + "table" ).First() == table ) )
             {
                 var parsedRow = new OdtTableRow();
                 var hasCoveredCells = row.Elements( tableNs + "covered-table-cell" ).Any();
@@ -95,7 +100,7 @@ public static class OdtReader
                         continue;
                     }
 
-                    var value = string.Concat( cell.Elements( textNs + "p" ).Select( p => p.Value ) );
+                    var value = string.Join( Environment.NewLine, cell.Elements( textNs + "p" ).Select( p => p.Value ) );
                     var repeated = GetPositiveAttribute( cell, tableNs + "number-columns-repeated" );
                     if( repeated == 0 )
                     {

@@ -207,8 +207,8 @@ namespace OdsToolkit.Odt.Rpa
 
         public OdtAutomationResult InsertOdtDataTable(OdtDocument document, DataTable insertedTable, int tableIndex, bool replaceText = false, bool skipHeader = false, int skipInsertedRows = 0, int skipDocumentRows = 0, int? tableNumber = null) => ExecuteWriteResult(document, () =>
         {
-            // tableNumber, when given, wins over tableIndex, but the result still carries
-            // tableIndex.
+            // tableNumber, when given, wins over tableIndex, and the result carries the table
+            // the rows went into.
             var resolvedTableIndex = tableNumber ?? tableIndex;
             var target = EnsureTable(document, resolvedTableIndex);
             // Skips add up: skipInsertedRows 2 with skipHeader gives 3 DataTable rows left out.
@@ -240,7 +240,7 @@ namespace OdsToolkit.Odt.Rpa
                 target.Rows.Insert(insertAt++, tableRow);
             }
 
-            return OdtAutomationResult.Ok(tableIndex);
+            return OdtAutomationResult.Ok(resolvedTableIndex);
         });
 
         public OdtAutomationResult CopyTableOdtDocument(OdtDocument sourceDocument, int tableNumber, OdtDocument destinationDocument) => ExecuteResult(() =>
@@ -293,11 +293,12 @@ namespace OdsToolkit.Odt.Rpa
             var zeroIndex = Math.Max(0, index - 1);
             var rangeType = ResolveRangeType(operationType, alignment);
 
-            // A row position past the last row falls through to the column branch and removes
-            // cells at that index.
-            if (rangeType.Equals("Row", StringComparison.OrdinalIgnoreCase) && table.Rows.Count > zeroIndex)
+            // A row position past the last row removes nothing, as a column position past the
+            // end of every row does.
+            if (rangeType.Equals("Row", StringComparison.OrdinalIgnoreCase))
             {
-                table.Rows.RemoveAt(zeroIndex);
+                if (table.Rows.Count > zeroIndex)
+                    table.Rows.RemoveAt(zeroIndex);
                 return OdtAutomationResult.Ok();
             }
 
@@ -349,8 +350,9 @@ namespace OdsToolkit.Odt.Rpa
             var start = Math.Max(0, startCharIndex ?? 0);
             var end = Math.Min(fullText.Length, endCharIndex ?? fullText.Length);
             // A start past the end of Text throws in IndexOf, and the exception is returned as a
-            // failed result.
-            var index = fullText.IndexOf(text, start, StringComparison.Ordinal);
+            // failed result. An empty text would match at every position without moving forward,
+            // so it finds nothing, as in CountOccurrences.
+            var index = text == string.Empty ? -1 : fullText.IndexOf(text, start, StringComparison.Ordinal);
             // Only the match's start must lie before end; a match may run past endCharIndex.
             while (index >= 0 && index < end)
             {
