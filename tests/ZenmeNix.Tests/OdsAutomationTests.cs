@@ -185,17 +185,18 @@ public class OdsAutomationTests
     public void RangesAreWrittenCopiedAndReadThroughAFile()
     {
         var document = Grid();
-        Assert.True(_ods.SetRangeFromDataTable(document, "B5", Table(new[] { "X", "Y" }, new object[] { 10, 11 }), valueType: "Text", writeHeaders: true).Success);
+        Assert.True(_ods.SetRangeFromDataTable(document, "B5", Table(new[] { "X", "Y" }, new object[] { 10, DBNull.Value }), valueType: "Text", writeHeaders: true).Success);
         Assert.True(_ods.CopyCells(document, document, "A2:B3", "D1").Success);
         Assert.True(_ods.ClearRange(document, "C1:C2").Success);
         Assert.True(_ods.ClearRange(document, "C3:C4", value: "-").Success);
 
         var reopened = SaveAndReopen(document);
 
-        Assert.Equal("H1,H2,,1,2;1,2,,4,5;4,5,-,,;7,8,-,,;,X,Y,,;,10,11,,", Text(_ods.GetRangeToDataTable(reopened, "").Table));
+        Assert.Equal("H1,H2,,1,2;1,2,,4,5;4,5,-,,;7,8,-,,;,X,Y,,;,10,,,", Text(_ods.GetRangeToDataTable(reopened, "").Table));
         Assert.Equal("10", _ods.GetOdsCellValue(reopened, cellName: "B6").TextValue);
+        Assert.Null(_ods.GetOdsCellValue(reopened, cellName: "C6").TextValue);
         var counts = _ods.GetRowColumnCount(reopened, row: 1, column: 1);
-        Assert.Equal((5, 6), (counts.RowCount, counts.ColumnCount));
+        Assert.Equal((6, 5), (counts.RowCount, counts.ColumnCount));
         Assert.Null(_ods.GetRowColumnCount(reopened).RowCount);
     }
 

@@ -253,6 +253,7 @@ namespace OdsToolkit.Rpa
             ErrorMessage = string.Empty;
             try
             {
+                if (IsReadOnly(document)) { return SetError("Document is read-only."); }
                 var sheet = new OdsSheet(name);
                 document.Sheets.Add(sheet);
                 // The result carries the new sheet count, which is also the new sheet's 1-based
@@ -273,6 +274,7 @@ namespace OdsToolkit.Rpa
             ErrorMessage = string.Empty;
             try
             {
+                if (IsReadOnly(document)) { return SetError("Document is read-only."); }
                 int? index = null;
                 // A numeric name is taken as a 1-based index, so a sheet actually named "2" cannot
                 // be deleted by name here.
@@ -296,6 +298,7 @@ namespace OdsToolkit.Rpa
             ErrorMessage = string.Empty;
             try
             {
+                if (IsReadOnly(document)) { return SetError("Document is read-only."); }
                 var sheet = ResolveSheet(document, sheetName);
                 var oldName = sheet.Name;
                 document.RenameSheet(oldName, newName);
@@ -668,10 +671,10 @@ namespace OdsToolkit.Rpa
                 var sheet = ResolveSheet(document, sheetName);
                 var (rows, cols) = sheet.GetSize();
 
-                // Only whether row or column is given matters, never their values; when row is
-                // set, RowCount is filled from the sheet's column count.
-                var rowCount = row.HasValue ? cols : rows;
-                var columnCount = column.HasValue ? rows : cols;
+                // Only whether row or column is given matters, never their values: each asks for
+                // the sheet's row or column count.
+                var rowCount = rows;
+                var columnCount = cols;
 
                 return new OdsCountResult
                 {
@@ -736,6 +739,7 @@ namespace OdsToolkit.Rpa
             ErrorMessage = string.Empty;
             try
             {
+                if (IsReadOnly(document)) { return SetError("Document is read-only."); }
                 var sheet = ResolveSheet(document, sheetName);
                 var (start, end) = OdsRangeAddress.Parse(range).Resolve(sheet);
                 string border = BuildBorderValue(thickness, lineStyle, color);
@@ -769,6 +773,7 @@ namespace OdsToolkit.Rpa
             ErrorMessage = string.Empty;
             try
             {
+                if (IsReadOnly(document)) { return SetError("Document is read-only."); }
                 var sheet = ResolveSheet(document, sheetName);
                 var (start, end) = OdsRangeAddress.Parse(range).Resolve(sheet);
 

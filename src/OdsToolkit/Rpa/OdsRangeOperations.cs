@@ -329,10 +329,11 @@ public static class OdsRangeOperations
     /// <summary>
     /// Text and Url types store any value as text. Other types keep booleans and dates, and turn
     /// anything convertible into a number. Money rounds to two places, so 3.456 becomes 3.46.
+    /// Null and a DataTable's missing value (DBNull) give an empty cell.
     /// </summary>
     public static OdsCell CreateCellFromValue(object? value, OdsValueType valueType)
     {
-        if (value is null)
+        if (value is null or DBNull)
         {
             return OdsCell.Empty();
         }
