@@ -43,6 +43,9 @@ public static class OdsWriter
     private static byte[] BuildContent(OdsDocument document, ZipArchive archive, List<(string Path, string MediaType)> manifest)
     {
         var automaticStyles = new XElement(OdsXml.Office + "automatic-styles");
+        // The number of automatic styles so far, which names the next one; counting the
+        // elements again for each row would make a save quadratic in the row count.
+        var styleCount = 0;
         var spreadsheet = new XElement(OdsXml.Office + "spreadsheet");
 
         foreach (var sheet in document.Sheets)
@@ -61,13 +64,13 @@ public static class OdsWriter
                 .Max();
             for (var columnIndex = 0; columnIndex < columnCount; columnIndex++)
             {
-                table.Add(SizedElement(automaticStyles, "table-column", "column-width", sheet.ColumnWidths, sheet.HiddenColumns, columnIndex));
+                table.Add(SizedElement(automaticStyles, ref styleCount, "table-column", "column-width", sheet.ColumnWidths, sheet.HiddenColumns, columnIndex));
             }
 
             // One element a row and a cell, never a repeated one.
             for (var rowIndex = 0; rowIndex < sheet.Rows.Count; rowIndex++)
             {
-                var row = SizedElement(automaticStyles, "table-row", "row-height", sheet.RowHeights, sheet.HiddenRows, rowIndex);
+                var row = SizedElement(automaticStyles, ref styleCount, "table-row", "row-height", sheet.RowHeights, sheet.HiddenRows, rowIndex);
                 foreach (var cell in sheet.Rows[rowIndex].Cells)
                 {
                     row.Add(BuildCell(cell, archive, manifest));
@@ -222,12 +225,12 @@ public static class OdsWriter
     /// A table-column or table-row element: its size goes through an automatic style of the same
     /// family, and a hidden one is collapsed.
     /// </summary>
-    private static XElement SizedElement(XElement automaticStyles, string family, string property, IReadOnlyDictionary<int, string> sizes, ISet<int> hidden, int index)
+    private static XElement SizedElement(XElement automaticStyles, ref int styleCount, string family, string property, IReadOnlyDictionary<int, string> sizes, ISet<int> hidden, int index)
     {
         var element = new XElement(OdsXml.Table + family);
         if (sizes.TryGetValue(index, out var size))
         {
-            var styleName = $"{family}{automaticStyles.Elements().Count() + 1}";
+            var styleName = $"{family}{++styleCount}";
             automaticStyles.Add(new XElement(OdsXml.Style + "style",
                 new XAttribute(OdsXml.Style + "name", styleName),
                 new XAttribute(OdsXml.Style + "family", family),
