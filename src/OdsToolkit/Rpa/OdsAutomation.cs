@@ -673,14 +673,11 @@ namespace OdsToolkit.Rpa
 
                 // Only whether row or column is given matters, never their values: each asks for
                 // the sheet's row or column count.
-                var rowCount = rows;
-                var columnCount = cols;
-
                 return new OdsCountResult
                 {
                     Result = OdsAutomationResult.Ok(),
-                    RowCount = row.HasValue ? rowCount : (int?)null,
-                    ColumnCount = column.HasValue ? columnCount : (int?)null
+                    RowCount = row.HasValue ? rows : (int?)null,
+                    ColumnCount = column.HasValue ? cols : (int?)null
                 };
             }
             catch (Exception ex)
