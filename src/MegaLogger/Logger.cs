@@ -27,6 +27,8 @@ namespace MegaLogger
 
         private object WriteLogAsync = new object();
         private string CurrentDate = "";
+        // The name of a day folder, which AutoDeleteLogs also takes as the mark of its own folders.
+        private const string DayFolderFormat = "yyyy_MM_dd";
 
         /// <summary>
         /// Creates a Files logger. With an empty MainPath the folder and base name come from the
@@ -304,7 +306,7 @@ namespace MegaLogger
                 //Ensures that the log is created in a new file
                 int index = 1;
 
-                var currentFolder = Path.Combine(MainPath, DateTime.Now.ToString("yyyy_MM_dd"));
+                var currentFolder = Path.Combine(MainPath, DateTime.Now.ToString(DayFolderFormat));
 
                 try { Directory.CreateDirectory(currentFolder); } catch { }
 
@@ -346,7 +348,7 @@ namespace MegaLogger
                     var folderDate = new DateTime(info.CreationTime.Year, info.CreationTime.Month, info.CreationTime.Day);
 
                     if ((currentDate - folderDate).TotalDays >= AutoDeleteLogsDays
-                        && DateTime.TryParseExact(info.Name, "yyyy_MM_dd", CultureInfo.CurrentCulture, DateTimeStyles.None, out _))
+                        && DateTime.TryParseExact(info.Name, DayFolderFormat, CultureInfo.CurrentCulture, DateTimeStyles.None, out _))
                     {
                         info.Delete(true);
                     }
